@@ -295,29 +295,27 @@ namespace CATogetherness
 				// Quadrant Search, find the minimal distance between cells, including the looping distance
 				// Row deltas
 				int dy = RandomRow - Cell[0];
-				// The wrap-around distance here is (Dimentions-1) minus the direct distance, one
-				// less than the true wrap distance, so cells across the edge count as one step
-				// closer.
-				int oy = (Dimentions - 1) - RandomRow + Cell[0];
+				// The wrap-around distance is Dimentions minus the direct distance.
+				int oy = Dimentions - RandomRow + Cell[0];
 				
 				// for distances with y = negative... have to be positive
 				if (RandomRow < Cell[0])
 				{
 					dy = Cell[0] - RandomRow;
-					oy = (Dimentions - 1) - Cell[0] + RandomRow;
+					oy = Dimentions - Cell[0] + RandomRow;
 				}
 				
 				int skyy = Math.Min(dy,oy);
 				
 				// Col deltas
 				int dx = RandomCol - Cell[1];
-				int ox = (Dimentions - 1) - RandomCol + Cell[1];
+				int ox = Dimentions - RandomCol + Cell[1];
 				
 				// for distances with x = negative... have to be positive
 				if (RandomCol < Cell[1])
 				{
 					dx = Cell[1] - RandomCol;
-					ox = (Dimentions - 1) - Cell[1] + RandomCol;
+					ox = Dimentions - Cell[1] + RandomCol;
 				}
 	
 				int skyx = Math.Min(dx,ox);
@@ -365,7 +363,10 @@ namespace CATogetherness
 			Font DummyFont = new System.Drawing.Font("Courier New",10,FontStyle.Bold,GraphicsUnit.Pixel);
 			Graphics DummyGraphics = Graphics.FromImage(DummyBMP);
 				
-			SizeF DummySize = DummyGraphics.MeasureString(Text,DummyFont);
+			// MeasureString leaves trailing spaces out unless told to keep them, and a row may end
+			// in empty cells.
+			StringFormat MeasureFormat = new StringFormat(StringFormatFlags.MeasureTrailingSpaces);
+			SizeF DummySize = DummyGraphics.MeasureString(Text,DummyFont,int.MaxValue,MeasureFormat);
 			BitmapW = (int)DummySize.Width;
 			RowHeight = (int)(DummyGraphics.MeasureString(Text,DummyFont).Height);
 			// Two extra rows hold the generation title and a blank line above the lattice.

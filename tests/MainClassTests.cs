@@ -7,8 +7,9 @@ using Xunit;
 
 namespace CATogetherness.Tests
 {
-	// Every test that changes the current directory stands in this one class, so no two run at once.
-	public class RunTests
+	// Every test stands in this one class, so no two run at once: they change the current directory
+	// and share the program's random generator.
+	public class MainClassTests
 	{
 		public static readonly Type Program = Type.GetType("CATogetherness.MainClass, CATogetherness");
 
@@ -45,6 +46,37 @@ namespace CATogetherness.Tests
 					Assert.Equal(System.Drawing.Imaging.ImageFormat.Gif, Snapshot.RawFormat);
 				}
 			}
+		}
+
+		[Fact]
+		public void SnapshotWidthKeepsTrailingEmptyCells()
+		{
+			string[][] Full = { new[] { "+", "-", "+", "-" }, new[] { "-", "+", "-", "+" } };
+			string[][] EndsEmpty = { new[] { "+", "-", "", "" }, new[] { "-", "+", "-", "+" } };
+			string Snapshots = InTemporaryFolder(() => {
+				Call("PrintLattice", Full, 1);
+				Call("PrintLattice", EndsEmpty, 2);
+			});
+
+			using (Image FullImage = Image.FromFile(Path.Combine(Snapshots, "CA_Gen_1.gif")))
+			using (Image EndsEmptyImage = Image.FromFile(Path.Combine(Snapshots, "CA_Gen_2.gif"))) {
+				Assert.Equal(FullImage.Width, EndsEmptyImage.Width);
+			}
+		}
+
+		[Fact]
+		public void RandomCellWithinDistanceWrapsAroundTheEdge()
+		{
+			string[][] Lattice = Enumerable.Range(0, 5).Select(i => new string[5]).ToArray();
+			int[] Cell = { 0, 0 };
+
+			var Picked = Enumerable.Range(0, 300).Select(i => (int[])Call("RandomCellWithinDistance", Lattice, Cell, 2)).ToList();
+			string[] Neighbours = { "0,1", "1,0", "0,4", "4,0" };
+			Assert.All(Picked, c => Assert.Contains(c[0] + "," + c[1], Neighbours));
+			Assert.Contains(Picked, c => c[0] == 4 && c[1] == 0);
+			Assert.Contains(Picked, c => c[0] == 0 && c[1] == 4);
+
+			Assert.Null(Call("RandomCellWithinDistance", Lattice, Cell, 1));
 		}
 	}
 }
