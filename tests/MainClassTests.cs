@@ -11,9 +11,9 @@ namespace CATogetherness.Tests
 	// and share the program's random generator.
 	public class MainClassTests
 	{
-		public static readonly Type Program = Type.GetType("CATogetherness.MainClass, CATogetherness");
+		private static readonly Type Program = Type.GetType("CATogetherness.MainClass, CATogetherness");
 
-		public static object Call(string Name, params object[] Args)
+		private static object Call(string Name, params object[] Args)
 		{
 			return Program.GetMethod(Name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, Args);
 		}
