@@ -190,12 +190,9 @@ namespace CATogetherness
 		// Zero indexed
 		private static int RandomIndex(int ArraySize)
 		{
-			// NextDouble is in [0,1), so the modulo keeps ri in [0,0.99); rounding ri*(S-1) gives
-			// 0..S-1, e.g. S=50: 0.99*49=48.51 rounds to 49, and the end indices 0 and 49 come up
-			// about half as often as the others.
-			double ri = Math.Abs(GetRand()) % 0.99;
-			int asMinus = ArraySize - 1;
-			int randomRowIndex = (int)Math.Round(ri*asMinus,0);
+			// NextDouble is in [0,1), so truncating ri*S gives 0..S-1, each equally often.
+			double ri = Math.Abs(GetRand());
+			int randomRowIndex = (int)(ri*ArraySize);
 			return randomRowIndex;
 		}
 		

@@ -49,6 +49,17 @@ namespace CATogetherness.Tests
 		}
 
 		[Fact]
+		public void RandomIndexPicksEveryIndexAboutEquallyOften()
+		{
+			int[] Counts = new int[50];
+			for (int k = 0; k < 5000; k++) {
+				Counts[(int)Call("RandomIndex", 50)]++;
+			}
+			// About 100 picks each; the first and last index are the cells on the lattice's edge.
+			Assert.All(Counts, c => Assert.InRange(c, 50, 150));
+		}
+
+		[Fact]
 		public void SnapshotWidthKeepsTrailingEmptyCells()
 		{
 			string[][] Full = { new[] { "+", "-", "+", "-" }, new[] { "-", "+", "-", "+" } };
