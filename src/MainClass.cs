@@ -254,12 +254,10 @@ namespace CATogetherness
 			
 			int[] deltas = new int[]{-1,0,1};
 			
-			foreach (int dCol in deltas) {
-				foreach (int dRow in deltas) {
-					if (!((dCol == 0)&&(dRow == 0))) {
-						// dCol is passed as the row offset and dRow as the column offset; since
-						// every pair in -1..1 is visited, the count is the same.
-						int[] CellRef = GetCellReference(ref Lattice,CurrentCellRef,dCol,dRow);
+			foreach (int dRow in deltas) {
+				foreach (int dCol in deltas) {
+					if (!((dRow == 0)&&(dCol == 0))) {
+						int[] CellRef = GetCellReference(ref Lattice,CurrentCellRef,dRow,dCol);
 						string NeighbourState = Lattice[CellRef[0]][CellRef[1]];
 						if (NeighbourState.Equals(State)) {
 							CountOfStateNeighbours++;
