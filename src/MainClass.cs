@@ -233,7 +233,6 @@ namespace CATogetherness
 
 		private static bool NeighborsInSameState(ref string[][] Lattice, int Row, int Col)
 		{
-			int[] CurrentCellRef = new int[2] {Row, Col};
 			string CurrentState = Lattice[Row][Col];
 
 			int Neighbours = CountOfNeighborsInSameState(ref Lattice,Row,Col,CurrentState);
