@@ -96,16 +96,16 @@ namespace CATogetherness
 								if (RandomCellNeighbourContent.Equals(String.Empty)) {									
 									
 									// Both cells are equal, So the we can compare the CountOfNeighborsInSameState of one to the other
-									int currentLikeNeighHor = CountOfNeighborsInSameState(ref Lattice,Row,Col,RandomCellContent);
+									int currentLikeNeigh = CountOfNeighborsInSameState(ref Lattice,Row,Col,RandomCellContent);
 									// The count at the target still includes the moving agent's
 									// own cell when the two are adjacent, so an adjacent move can
 									// score one higher than the cell will really get.
-									int potentialLikeNeighHor = CountOfNeighborsInSameState(ref Lattice,RandomCell[0],RandomCell[1],RandomCellContent);
+									int potentialLikeNeigh = CountOfNeighborsInSameState(ref Lattice,RandomCell[0],RandomCell[1],RandomCellContent);
 									
 									// If there are more cells of the homogeneous state in the random cell,
 									// it means that it is left alone while still making the original cell happier!
 									// Standard Kawasaki rule
-									int delta = (potentialLikeNeighHor - currentLikeNeighHor);
+									int delta = (potentialLikeNeigh - currentLikeNeigh);
 									
 									// the delta is the difference between the number of like neighbours
 									// after and before the swap. So if we have gotten LIKE cells closer together, we'll get
@@ -141,15 +141,15 @@ namespace CATogetherness
 									int potentialExchLikeNeigh = CountOfNeighborsInSameState(ref Lattice,RandomCell[0],RandomCell[1],RandomCellContent);
 									int potentialInitialLikeNeigh = CountOfNeighborsInSameState(ref Lattice,Row,Col,RandomCellNeighbourContent);
 									
-									// Calculate deficiencies
-									int currentDeficit = currentInitialLikeNeigh + currentExchLikeNeigh;
+									// Total like neighbours of both cells, before and after the swap
+									int currentLikeNeighTotal = currentInitialLikeNeigh + currentExchLikeNeigh;
 									// delta is the change in the total like neighbours of both
 									// agents; zero is accepted, so swaps that change nothing still
 									// happen.
-									int potentialDeficit = potentialExchLikeNeigh + potentialInitialLikeNeigh;
+									int potentialLikeNeighTotal = potentialExchLikeNeigh + potentialInitialLikeNeigh;
 									
 									// Kawasaki Algorithm Core (Delta Energies)
-									int delta = potentialDeficit - currentDeficit;
+									int delta = potentialLikeNeighTotal - currentLikeNeighTotal;
 
 									if(delta >= 0) {
 										// Swap if delta is non-negative, that means that new state of the system is in lower energy
@@ -192,8 +192,8 @@ namespace CATogetherness
 		{
 			// NextDouble is in [0,1), so truncating ri*S gives 0..S-1, each equally often.
 			double ri = Math.Abs(GetRand());
-			int randomRowIndex = (int)(ri*ArraySize);
-			return randomRowIndex;
+			int randomIndex = (int)(ri*ArraySize);
+			return randomIndex;
 		}
 		
 		// Gets a cell from an existing cell and relative coordinates
@@ -299,7 +299,7 @@ namespace CATogetherness
 					oy = Dimentions - Cell[0] + RandomRow;
 				}
 				
-				int skyy = Math.Min(dy,oy);
+				int RowDistance = Math.Min(dy,oy);
 				
 				// Col deltas
 				int dx = RandomCol - Cell[1];
@@ -312,10 +312,10 @@ namespace CATogetherness
 					ox = Dimentions - Cell[1] + RandomCol;
 				}
 	
-				int skyx = Math.Min(dx,ox);
+				int ColDistance = Math.Min(dx,ox);
 	
 				// Smallest direction (i.e. row or col) to verify of distance
-				int QuadDistance = skyy + skyx;
+				int QuadDistance = RowDistance + ColDistance;
 				// A zero distance is the cell itself and is rejected; the test is strict, so with
 				// N=25 the row plus column distance must be at most 24.
 				if ((QuadDistance != 0) && (Distance > QuadDistance))
